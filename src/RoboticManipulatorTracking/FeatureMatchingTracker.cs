@@ -7,7 +7,7 @@ using Emgu.CV.Features2D;
 using Emgu.CV.Flann;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
-using EpsonC3Com.RobCoord;
+using static EpsonC3Com.RobCoord;
 
 namespace RoboticManipulatorTracking
 {

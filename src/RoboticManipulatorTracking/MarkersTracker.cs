@@ -220,7 +220,7 @@ namespace RoboticManipulatorTracking
         {
             Triangle2DF TR_MK;
      
-            TR_MK = FindMarkers(img.Convert<Hsv, byte>());
+            TR_MK = mType == markersType.Biggest ? FindMarkers3Biggest(img.Convert<Hsv, byte>()) : FindMarkers(img.Convert<Hsv, byte>());
 
             if (!TR_MK.Equals(default(Triangle2DF)))
             {
@@ -296,7 +296,7 @@ namespace RoboticManipulatorTracking
         {
             Triangle2DF TR_MK;
 
-            TR_MK = FindMarkers(img.Convert<Hsv, byte>());
+            TR_MK = mType == markersType.Biggest ? FindMarkers3Biggest(img.Convert<Hsv, byte>()) : FindMarkers(img.Convert<Hsv, byte>());
 
             if (!TR_MK.Equals(default(Triangle2DF)))
             {
@@ -466,7 +466,7 @@ namespace RoboticManipulatorTracking
         public bool initialize(Emgu.CV.Image<Bgr, byte> img)
         {
             initialized = false;
-            Triangle2DF tr = FindMarkers(img.Convert<Hsv, byte>());
+            Triangle2DF tr = mType == markersType.Biggest ? FindMarkers3Biggest(img.Convert<Hsv, byte>()) : FindMarkers(img.Convert<Hsv, byte>());
             if (tr.Equals(default(Triangle2DF)))
             {
                 return initialized;
