@@ -15,7 +15,7 @@ public static class Tools
     {
         get
         {
-            return Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(@"\"));
+            return Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
         }
     }
 
@@ -24,7 +24,7 @@ public static class Tools
     {
         get
         {
-            return ExePath + @"\data";
+            return Path.Combine(ExePath, "data");
         }
     }
 
