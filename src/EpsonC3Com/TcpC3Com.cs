@@ -422,7 +422,7 @@ namespace EpsonC3Com
                             return TcpC3Com.ReceiveBlock.RecState.ValError;
                         }
                     }
-                    else if (SentData == "DI:")
+                    else if (SentData == "DI")
                     {
                         string rs = resp.Replace("DI:", "");
                         rs =rs.TrimStart();
@@ -436,7 +436,7 @@ namespace EpsonC3Com
                             return TcpC3Com.ReceiveBlock.RecState.ValError;
                         }
                     }
-                    else if (SentData == "DOR:")
+                    else if (SentData == "DOR")
                     {
                         string rs = resp.Replace("DOR:", "");
                         rs =rs.TrimStart();
@@ -451,7 +451,7 @@ namespace EpsonC3Com
                         }
 
                     }
-                    else if (SentData == "GoM:")
+                    else if (SentData == "GoM")
                     {
                         string rs = resp.Replace("GoM:", "");
                         rs =rs.TrimStart();
@@ -466,7 +466,7 @@ namespace EpsonC3Com
                         }
 
                     }
-                    else if (SentData == "PullM:")
+                    else if (SentData == "PullM")
                     {
                         string rs = resp.Replace("PullM:", "");
                         rs =rs.TrimStart();
