@@ -57,21 +57,24 @@ namespace Testovaci_aplikace_diplomka
         }
 
         /// <summary>
-        /// Shows the next camera frame; while tracking, asks the robot for its position when it is free.
+        /// Shows the next camera frame (the last one stays when there is none); while tracking, asks the robot for its position when it is free.
         /// </summary>
         internal void NextFrame()
         {
             Mat next = camera.QueryFrame();
-            if (next == null)
+            if (next != null)
             {
-                if (frame == null) status.Text = "No camera frame (setting Camera: " + settings["Camera"] + ")";
+                frame?.Dispose();
+                frame = next.ToImage<Bgr, byte>();
+                next.Dispose();
+                view.Image?.Dispose();
+                view.Image = frame.ToBitmap();
+            }
+            else if (frame == null)
+            {
+                status.Text = "No camera frame (setting Camera: " + settings["Camera"] + ")";
                 return;
             }
-            frame?.Dispose();
-            frame = next.ToImage<Bgr, byte>();
-            next.Dispose();
-            view.Image?.Dispose();
-            view.Image = frame.ToBitmap();
 
             if (tracking && tracker != null && robot != null && robot.Connected && robot.RecBlock.State != TcpC3Com.ReceiveBlock.RecState.Waiting)
                 robot.SendCurPosP();
