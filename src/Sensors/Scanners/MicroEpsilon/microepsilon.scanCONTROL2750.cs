@@ -628,8 +628,9 @@ namespace Sensors.Scanners.MicroEpsilon
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when getting scanner name");
                 return "";
             }
-            // transfrom byte[] to string
-            return System.Text.Encoding.UTF8.GetString(devName);
+            // transfrom byte[] to string, ending at the NUL terminator
+            int nameLength = Array.IndexOf(devName, (byte)0);
+            return System.Text.Encoding.UTF8.GetString(devName, 0, nameLength < 0 ? devName.Length : nameLength);
         }
 
         /// <summary>
@@ -929,8 +930,8 @@ namespace Sensors.Scanners.MicroEpsilon
 
             // Each Ethernet entry holds an IP address packed the way ConnectETH builds it, so the
             // top byte becomes the first dotted term and the low byte the last. Other interfaces
-            // return every slot of interfaces as decimal text, which gives MAX_INTERFACE_COUNT
-            // entries whatever devicesCount is.
+            // return each found entry as decimal text.
+            Array.Resize(ref interfaces, devicesCount);
             if (interf == InterfaceType.INTF_TYPE_ETHERNET)
             {
                 // convert interfaces to formatted IP addresses
@@ -949,13 +950,18 @@ namespace Sensors.Scanners.MicroEpsilon
         #region OPERATION
 
         /// <summary>
-        /// Enables normal profile transfer and waits 100 ms before raising OnMeasureStart and
-        /// returning true.
+        /// Enables normal profile transfer; when the driver accepts, waits 100 ms before raising
+        /// OnMeasureStart and returning true.
         /// </summary>
         public bool StartMeas()
         {
             int retVal = 0;
             retVal = dllAPI.TransferProfiles(hDevice, TransferProfileType.NORMAL_TRANSFER, 1);
+            if (1 != retVal)
+            {
+                System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when starting continuous measure");
+                return false;
+            }
             System.Threading.Thread.Sleep(100);
             OnMeasureStart?.Invoke(this, EventArgs.Empty);
             return true;
