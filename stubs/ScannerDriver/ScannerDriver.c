@@ -1,7 +1,7 @@
 /*
- * STAND-IN for the scanner's native driver (Drivers\ScannerMicroEpsilonSC2750.dll), which cannot
- * be had. Written only from its callers in src/Sensors/Scanners/MicroEpsilon; it exports just the
- * s_ functions the scanCONTROL2750 class calls. It simulates one device, reachable as Ethernet
+ * STAND-IN for the scanner's native driver (DRIVER_DLL_NAME of the scanner class; Sensors.dll.config
+ * maps it here), which cannot be had. Written only from its callers under src/Sensors/Scanners, it
+ * exports just the s_ functions the class calls. It simulates one device, reachable as Ethernet
  * 127.0.0.1, serial port 3 or FireWire node 1, and touches no network. Per handle it keeps the
  * interface type and address, the connection, the registers of s_GetFeature / s_SetFeature, the
  * resolution and the transfer flag. Calls return 1 on success and a negative code on error.
@@ -20,7 +20,7 @@
 #define ERR_NOT_CONNECTED (-2)
 #define ERR_NO_DEVICE (-3)        /* no device at the interface address */
 #define ERR_VALUE (-4)            /* unknown register, resolution, buffer size or profile layout */
-#define ERR_NOT_TRANSFERRING (-5)
+#define ERR_NOT_TRANSFERRING (-5) /* not -104, which the class takes for a lost link */
 
 #define QUARTER_PROFILE 1         /* ProfileConfig.QUARTER_PROFILE */
 #define SCANNER_TYPE 1            /* nonzero: the class reads 0 as "not read yet" */
