@@ -30,7 +30,9 @@ namespace Tests
             settings["TrackingMethod"] = "OpenCV";
             settings["Camera"] = Screen.Save(Screen.Texture(200, 150));
 
-            using (var form = new MainForm(settings))
+            var form = new MainForm(settings);
+            form.Show();
+            try
             {
                 form.NextFrame();
                 form.Connect();
@@ -61,7 +63,11 @@ namespace Tests
                     Assert.InRange(target[1], (210 - 240 - 4) * TrackerTests.MmPerPixelY, (210 - 240 + 4) * TrackerTests.MmPerPixelY);
                 }
             }
-            listener.Stop();
+            finally
+            {
+                form.Close();
+                listener.Stop();
+            }
         }
     }
 }

@@ -63,10 +63,11 @@ namespace Tests
             string search = "search --sync --onlyvisible --name \"^" + windowName + "$\"";
             for (int attempt = 0; attempt < 5; attempt++)
             {
-                string window = Xdotool(search).Split('\n').Last();
                 Thread.Sleep(500);
-                var geometry = Xdotool("getwindowgeometry --shell " + window).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => int.Parse(l.Split('=')[1]));
-                if (!geometry.ContainsKey("X"))
+                // xdotool hleda bez ohledu na velikost pismen (tlacitko "Select object" take): okno s obrazkem je to velke
+                var windows = Xdotool(search).Split('\n').Select(w => (w, geometry: Xdotool("getwindowgeometry --shell " + w).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => int.Parse(l.Split('=')[1]))));
+                var (window, geometry) = windows.FirstOrDefault(c => c.geometry.TryGetValue("WIDTH", out int width) && width >= r.Right);
+                if (window == null)
                     continue;
                 int x = geometry["X"], y = geometry["Y"];
                 Xdotool($"mousemove {x + r.Left} {y + r.Top} mousedown 1 mousemove {x + r.Left + 5} {y + r.Top + 5} mousemove {x + r.Right} {y + r.Bottom} mouseup 1");

@@ -136,6 +136,23 @@ namespace Tests
         }
 
         [Fact]
+        public void KeepAlive_PeerGone_ClosesWithClosingConnection()
+        {
+            var closed = new ManualResetEvent(false);
+            com.ClosingConnection += () => closed.Set();
+            com.TryAlive = true;
+            com.TryAliveVal = 100;
+            Assert.True(com.Connect());
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                byte[] buf = new byte[16];
+                Assert.Equal("!L\n", Encoding.ASCII.GetString(buf, 0, peer.GetStream().Read(buf, 0, buf.Length)));
+            }
+            Assert.True(closed.WaitOne(5000));
+            Assert.False(com.Connected);
+        }
+
+        [Fact]
         public void CheckSendCoord_NormalisesPointBeforeSending()
         {
             com.CheckSendCoord = true;
