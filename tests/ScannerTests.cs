@@ -32,6 +32,14 @@ namespace Tests
         }
 
         [Fact]
+        public void Open_ConnectsToScannerIPSetting()
+        {
+            var scanner = new scanCONTROL2750();
+            scanner.Open();
+            Assert.True(scanner.Connected);
+        }
+
+        [Fact]
         public void ConnectETH_OtherAddress_Fails()
         {
             var scanner = new scanCONTROL2750();

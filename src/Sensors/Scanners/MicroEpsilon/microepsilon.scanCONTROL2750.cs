@@ -860,12 +860,12 @@ namespace Sensors.Scanners.MicroEpsilon
         }
 
         /// <summary>
-        /// Connects over Ethernet to DEFAULT_IP and discards the result, so callers check Connected
-        /// afterwards.
+        /// Connects over Ethernet to the ScannerIP setting of the application's config (DEFAULT_IP
+        /// when it has none) and discards the result, so callers check Connected afterwards.
         /// </summary>
         public void Open()
         {
-            ConnectETH(DEFAULT_IP);
+            ConnectETH(System.Configuration.ConfigurationManager.AppSettings["ScannerIP"] ?? DEFAULT_IP);
         }
 
         /// <summary>
