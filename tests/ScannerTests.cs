@@ -37,6 +37,7 @@ namespace Tests
             var scanner = new scanCONTROL2750();
             scanner.Open();
             Assert.True(scanner.Connected);
+            scanner.Dispose();
         }
 
         [Fact]

@@ -51,9 +51,10 @@ namespace Emgu.CV
         /// </summary>
         public Image<TColor, TDepth> ToImage<TColor, TDepth>() where TColor : struct, IColor where TDepth : new()
         {
+            // Convert always gives a new matrix, so the frame itself need not be copied first
             if (Native.Channels() == 1)
-                return new Image<Gray, TDepth>(Native.Clone()).Convert<TColor, TDepth>();
-            return new Image<Bgr, TDepth>(Native.Clone()).Convert<TColor, TDepth>();
+                return new Image<Gray, TDepth>(Native).Convert<TColor, TDepth>();
+            return new Image<Bgr, TDepth>(Native).Convert<TColor, TDepth>();
         }
 
         public void Dispose() => Native.Dispose();
