@@ -1,6 +1,7 @@
 using Emgu.CV;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -35,7 +36,7 @@ public static class Tools
         {
             for (int j = 0; j < array.GetLength(1); j++)
             {
-                file.Write(array[i, j].ToString() + ",");
+                file.Write(array[i, j].ToString(CultureInfo.InvariantCulture) + ",");
             }
             file.WriteLine();
         }
@@ -50,7 +51,7 @@ public static class Tools
             string[] line = file.ReadLine().TrimEnd(',').Split(',');
             for (int j = 0; j < line.Length; j++)
             {
-                array[row, j] = double.Parse(line[j]);
+                array[row, j] = double.Parse(line[j], CultureInfo.InvariantCulture);
             }
             row++;
         }

@@ -1,5 +1,7 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static RoScanTools;
@@ -25,15 +27,27 @@ namespace Tests
             Assert.Equal("", again["Key with"]);
         }
 
+        /// <summary>
+        /// Under a decimal-comma culture too: the ',' between the terms stays the only separator.
+        /// </summary>
         [Fact]
         public void SaveToFile_LoadFromFile_RoundTrip()
         {
-            string path = Path.GetTempFileName();
-            var array = new double[,] { { 1.5, -2, 0 }, { 3e-5, 4, 1e10 } };
-            array.SaveToFile(path);
-            var loaded = new double[2, 3];
-            loaded.LoadFromFile(path);
-            Assert.Equal(array, loaded);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("cs-CZ");
+            try
+            {
+                string path = Path.GetTempFileName();
+                var array = new double[,] { { 1.5, -2, 0 }, { 3e-5, 4, 1e10 } };
+                array.SaveToFile(path);
+                var loaded = new double[2, 3];
+                loaded.LoadFromFile(path);
+                Assert.Equal(array, loaded);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
