@@ -51,7 +51,8 @@ namespace Tests
                     form.tracking = true;
                     form.NextFrame();
                     Assert.Equal("?CurPosP", reader.ReadLine());
-                    writer.Write("<CurPosP: 0 0 0 0 0 0\r\n");
+                    // efektor otoceny jen v U (o 30 stupnu kolem Z)
+                    writer.Write("<CurPosP: 0 0 0 30 0 0\r\n");
                     var go = Task.Run(() => reader.ReadLine() + "\n" + reader.ReadLine());
                     // odpoved robota prijde pres smycku zprav okna
                     Screen.Pump(go);
@@ -59,8 +60,13 @@ namespace Tests
                     Assert.Equal("!Go", lines[0]);
                     double[] target = lines[1].Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
                     Assert.Equal(6, target.Length);
-                    Assert.InRange(target[0], (280 - 320 - 4) * TrackerTests.MmPerPixelX, (280 - 320 + 4) * TrackerTests.MmPerPixelX);
-                    Assert.InRange(target[1], (210 - 240 - 4) * TrackerTests.MmPerPixelY, (210 - 240 + 4) * TrackerTests.MmPerPixelY);
+                    // otoceni zustava v U a posun objektu se otaci s nim
+                    Assert.InRange(target[3], 29.9, 30.1);
+                    Assert.InRange(target[5], -0.1, 0.1);
+                    double a = -30 * Math.PI / 180;
+                    double x = target[0] * Math.Cos(a) - target[1] * Math.Sin(a), y = target[0] * Math.Sin(a) + target[1] * Math.Cos(a);
+                    Assert.InRange(x, (280 - 320 - 4) * TrackerTests.MmPerPixelX, (280 - 320 + 4) * TrackerTests.MmPerPixelX);
+                    Assert.InRange(y, (210 - 240 - 4) * TrackerTests.MmPerPixelY, (210 - 240 + 4) * TrackerTests.MmPerPixelY);
                 }
             }
             finally

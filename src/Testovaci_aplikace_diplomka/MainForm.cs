@@ -140,14 +140,14 @@ namespace Testovaci_aplikace_diplomka
         }
 
         /// <summary>
-        /// One tracking step: the robot's pose (U, V, W as yaw, pitch, roll in degrees) and the current
-        /// frame give the new effector coordinates, and the robot goes there.
+        /// One tracking step: the robot's pose (U, V, W in degrees, the turns about Z, Y and X, which are the
+        /// trackers' roll, pitch and yaw) and the current frame give the new effector coordinates, and the robot goes there.
         /// </summary>
         internal void TrackStep(RobCoord.XYZ pose)
         {
             const double toRadians = Math.PI / 180;
             if (tracker.GetNewEfectorCoordiantes(frame, double.Parse(settings["ObjectDistance"], CultureInfo.InvariantCulture),
-                (float)(pose.w.Real * toRadians), (float)(pose.v.Real * toRadians), (float)(pose.u.Real * toRadians),
+                (float)(pose.u.Real * toRadians), (float)(pose.v.Real * toRadians), (float)(pose.w.Real * toRadians),
                 (float)pose.x.Real, (float)pose.y.Real, (float)pose.z.Real, out RobCoord.XYZ target))
             {
                 robot.SendGo(target);
