@@ -222,7 +222,6 @@ namespace EpsonC3Com
                 RecBlock.ReceivedState = 0;
                 RecBlock.State = TcpC3Com.ReceiveBlock.RecState.Waiting; //Proměná v objektu ReceiveBlock - uložena informace o stavu odpovědi - momentálně vyhodnocuju pro oznámení události, jestli je nová data nebo timeout nebo chyba validace.
                 if (SentData == "L") nValidatedTransp = true;
-                RecBlock.asyncResult = streamInst.BeginRead(RecBlock.ReadBuffer, 0, RecBlock.ReadBuffer.Length, new AsyncCallback(ReadCallback), null); //argumenty(pole, offset, velikost pole, metoda která bude volána v okamžiku kdy je načtena odpoveď, objekt který je předán asynchronní metodě)
                 if (GetTimeout)
                 {
                     if (trReadTimeout == null)
@@ -239,6 +238,7 @@ namespace EpsonC3Com
                     trReadTimeout.Start();
                 }
                 if (trAliveTimer != null)    trAliveTimer.Stop();
+                RecBlock.asyncResult = streamInst.BeginRead(RecBlock.ReadBuffer, 0, RecBlock.ReadBuffer.Length, new AsyncCallback(ReadCallback), null); //argumenty(pole, offset, velikost pole, metoda která bude volána v okamžiku kdy je načtena odpoveď, objekt který je předán asynchronní metodě)
 
             }
             catch (SocketException s)
