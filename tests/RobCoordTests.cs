@@ -23,6 +23,14 @@ namespace Tests
         }
 
         [Fact]
+        public void CheckCoord_BoundsAndRestPointAreIn()
+        {
+            Assert.True(new RobCoord.XYZ().CheckCoord(false)); // klidovy bod: y a z na svem minimu
+            Assert.True(new RobCoord.XYZ(400, 450, 400, -180, 180, 180).CheckCoord(false));
+            Assert.True(new RobCoord.JntAngl(-170, 65, 225, -200, 135, 360).CheckCoord(false));
+        }
+
+        [Fact]
         public void ConvertTool_MirrorsXAndV()
         {
             RobCoord.XYZ p = new RobCoord.XYZ(1, 2, 3, 4, 5, 6);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -150,6 +151,78 @@ namespace Tests
             }
             Assert.True(closed.WaitOne(5000));
             Assert.False(com.Connected);
+        }
+
+        [Fact]
+        public void CloseDuringRead_GivesValErrorNotTheLastAnswer()
+        {
+            Assert.True(com.Connect());
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                Assert.True(com.SendHome());
+                peer.GetStream().Read(new byte[180], 0, 180);
+                peer.GetStream().Write(Encoding.ASCII.GetBytes("<Home\r\n"), 0, 7);
+                Assert.True(read.WaitOne(5000));
+                read.Reset();
+                Assert.True(com.SendHome());
+                com.Close();
+                Assert.True(read.WaitOne(5000));
+                Assert.Equal(TcpC3Com.ReceiveBlock.RecState.ValError, com.RecBlock.State);
+            }
+        }
+
+        [Fact]
+        public void PeerReset_SendFailsAndCloses()
+        {
+            var closed = new ManualResetEvent(false);
+            com.ClosingConnection += () => closed.Set();
+            Assert.True(com.Connect());
+            using (TcpClient peer = listener.AcceptTcpClient())
+                peer.LingerState = new LingerOption(true, 0);
+            Thread.Sleep(200);
+            Assert.False(com.SendHome());
+            Assert.True(closed.WaitOne(5000));
+            Assert.False(com.Connected);
+        }
+
+        [Fact]
+        public void KeepAlive_SwitchedOff_SendsNoMore()
+        {
+            com.TryAlive = true;
+            com.TryAliveVal = 200;
+            Assert.True(com.Connect());
+            com.TryAliveSet(false, 0);
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                Thread.Sleep(600);
+                Assert.Equal(0, peer.Available);
+            }
+        }
+
+        // kontext, jehoz Post ceka ve fronte, dokud ho test nespusti (jako smycka zprav okna)
+        class QueueContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) => Posted.Add(() => d(state));
+        }
+
+        [Fact]
+        public void KeepAlive_SendsOnTheOwnersContext()
+        {
+            var context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            var owned = new TcpC3Com("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port) { ErrMessage = TcpC3Com.MessType.None, InfoMessage = TcpC3Com.MessType.None, TryAlive = true, TryAliveVal = 100 };
+            Assert.True(owned.Connect());
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                Assert.True(context.Posted.TryTake(out Action keepAlive, 5000));
+                Assert.Equal(0, peer.Available); // casovac sam nic neposlal
+                keepAlive();
+                byte[] buf = new byte[16];
+                Assert.Equal("!L\n", Encoding.ASCII.GetString(buf, 0, peer.GetStream().Read(buf, 0, buf.Length)));
+            }
+            owned.TryAliveSet(false, 0);
+            owned.Close();
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace EpsonC3Com
 
             public Boolean Check(Boolean normalize)
             {
-                if (this.val <= min || this.val >= max)
+                if (this.val < min || this.val > max)
                 {
                     if (normalize) this.val = this.norm;
                     return false;

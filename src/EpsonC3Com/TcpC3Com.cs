@@ -277,9 +277,10 @@ namespace EpsonC3Com
                         if (SentData != "L" && nValidatedTransp) { }
                         else if (streamInst != null)   RecBlock.ReceiveLength = streamInst.EndRead(ar);
                     }
-                    catch (SocketException s)
+                    catch (Exception s) when (s is SocketException || s is System.IO.IOException || s is ObjectDisposedException)
                     {
                         ErrorShow("Error during recieving: " + s.Message);
+                        RecBlock.ReceiveLength = 0;
                         Close();
                     }
                     if (trReadTimeout != null)   trReadTimeout.Stop();
@@ -508,6 +509,7 @@ namespace EpsonC3Com
             }
             else
             {
+                if (trAliveTimer != null)   trAliveTimer.Dispose();
                 trAliveTimer = null;
                 TryAlive = false;
             }
@@ -526,7 +528,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -535,9 +537,13 @@ namespace EpsonC3Com
 
         private void trAliveTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Connected = clientInst.Connected;
-            if (Connected && !(RecBlock.State == TcpC3Com.ReceiveBlock.RecState.Waiting))
-                SendL();
+            //"L" se posila na vlakne vlastnika (jako udalosti), aby se neprekrylo s jeho prikazy
+            contextThread.Post(new SendOrPostCallback(delegate (object state)
+            {
+                Connected = clientInst.Connected;
+                if (Connected && !(RecBlock.State == TcpC3Com.ReceiveBlock.RecState.Waiting))
+                    SendL();
+            }), null);
 
         }
 
@@ -557,7 +563,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -585,7 +591,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -610,7 +616,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -632,7 +638,7 @@ namespace EpsonC3Com
                 ReadResponse(s);
                 return true;
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -656,7 +662,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -681,7 +687,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -705,7 +711,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -729,7 +735,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -754,7 +760,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -778,7 +784,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -807,7 +813,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -835,7 +841,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -859,7 +865,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -883,7 +889,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -906,7 +912,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -929,7 +935,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -960,7 +966,7 @@ namespace EpsonC3Com
                 }
                 else ErrorShow("Tool set num. 0 doesn't support any offsets");
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
             }
@@ -988,7 +994,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -1016,7 +1022,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -1037,7 +1043,7 @@ namespace EpsonC3Com
                 ReadResponse(s);
                 return true;
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -1059,7 +1065,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
@@ -1081,7 +1087,7 @@ namespace EpsonC3Com
                 return true;
 
             }
-            catch (SocketException s)
+            catch (Exception s) when (s is SocketException || s is System.IO.IOException)
             {
                 SendingError(s);
                 return false;
