@@ -1,6 +1,7 @@
 /*
  * Wraps a native scanner driver library through P/Invoke, holding one native device handle per
- * instance. The handle is created lazily on the first connection and released in Dispose. Every
+ * instance. The handle is created lazily on the first connection, made anew when a connection
+ * uses another interface type, and released in Dispose. Every
  * connection path goes through one shared procedure that binds the handle to an Ethernet address,
  * serial port or FireWire node and then connects; the static device search uses its own temporary
  * handle. Most settings are bit fields packed into a few device registers, so each setter reads
@@ -257,8 +258,14 @@ namespace Sensors.Scanners.MicroEpsilon
                 return false;
             }
 
-            // The native object is created only once per instance and reused across reconnects;
-            // Dispose zeroes hDevice so the next connect creates a fresh one.
+            // The native object is created once per instance and interface type and reused across
+            // reconnects over the same interface; a connect over another interface, or after
+            // Dispose zeroed hDevice, creates a fresh one.
+            if (hDevice != 0 && GetInterfaceType() != Interface)
+            {
+                dllAPI.DelDevice(hDevice);
+                hDevice = 0;
+            }
             if (hDevice == 0)
             {
                 hDevice = dllAPI.CreateLLTDevice(Interface);
@@ -922,10 +929,10 @@ namespace Sensors.Scanners.MicroEpsilon
             if (devicesCount < 0)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + devicesCount + " when scanning for connected devices");
+                dllAPI.DelDevice(hDummyDevice);
                 return new string[0];
             }
 
-            // Reached only after a successful search.
             dllAPI.DelDevice(hDummyDevice);
 
             // Each Ethernet entry holds an IP address packed the way ConnectETH builds it, so the
@@ -1025,8 +1032,9 @@ namespace Sensors.Scanners.MicroEpsilon
             // not requested and are passed as null, and DeviceType supplies the scanner type,
             // cached after its first read.
             retVal = dllAPI.ConvertProfile2Values(hDevice, profileBuffer, Resolution, ProfileConfig.QUARTER_PROFILE, DeviceType, 0, 1, width, maximum, null, valueX, valueZ, null, null);
-            // All four flags must be set; a missing flag means that output array was not filled.
-            if (((retVal & dllAPI.CONVERT_X) == 0) || ((retVal & dllAPI.CONVERT_Z) == 0) || ((retVal & dllAPI.CONVERT_MAXIMUM) == 0) || ((retVal & dllAPI.CONVERT_WIDTH) == 0))
+            // A negative return is an error code; otherwise all four flags must be set, and a
+            // missing flag means that output array was not filled.
+            if (retVal < 0 || ((retVal & dllAPI.CONVERT_X) == 0) || ((retVal & dllAPI.CONVERT_Z) == 0) || ((retVal & dllAPI.CONVERT_MAXIMUM) == 0) || ((retVal & dllAPI.CONVERT_WIDTH) == 0))
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " during converting byte data to values");
                 return null;
