@@ -46,16 +46,22 @@ public static class Tools
     {
         StreamReader file = new StreamReader(filepath);
         int row = 0;
-        while (file.Peek() >= 0)
+        try
         {
-            string[] line = file.ReadLine().TrimEnd(',').Split(',');
-            for (int j = 0; j < line.Length; j++)
+            while (file.Peek() >= 0)
             {
-                array[row, j] = double.Parse(line[j], CultureInfo.InvariantCulture);
+                string[] line = file.ReadLine().TrimEnd(',').Split(',');
+                for (int j = 0; j < line.Length; j++)
+                {
+                    array[row, j] = double.Parse(line[j], CultureInfo.InvariantCulture);
+                }
+                row++;
             }
-            row++;
         }
-        file.Close();
+        finally
+        {
+            file.Close();
+        }
     }
 
     public static Bitmap GetGrayscale(this Bitmap img)
@@ -67,6 +73,9 @@ public static class Tools
         Graphics g = Graphics.FromImage(thumb);
 
         ControlPaint.DrawImageDisabled(g, img, 0, 0, Color.Transparent);
+        g.Dispose();
+        orig.Dispose();
+        i.Dispose();
         return thumb;
     }
 
