@@ -83,6 +83,7 @@ namespace Tests
 
         [Theory]
         [InlineData("ORB", "BRUTEFORCE")]
+        [InlineData("AKAZE", "BRUTEFORCE")]
         [InlineData("SIFT", "FLANN")]
         public void FeatureMatching_FindsSelectedObjectShifted(string detector, string matcher)
         {
@@ -95,6 +96,8 @@ namespace Tests
             Assert.True(Track(tracker, Screen.Frame(Screen.Texture(200, 150)), out RobCoord.XYZ first));
             Assert.True(Track(tracker, Screen.Frame(Screen.Texture(240, 170)), out RobCoord.XYZ moved));
             AssertFollows(first, moved, 40, 20, 1.5);
+            // objekt dal od kamery (0.8 velikosti)
+            Assert.True(Track(tracker, Screen.Frame(g => { g.ScaleTransform(0.8f, 0.8f); Screen.Texture(375, 150)(g); }), out RobCoord.XYZ smaller));
             Assert.False(Track(tracker, Screen.Frame(g => { }), out RobCoord.XYZ none));
         }
 

@@ -59,7 +59,7 @@ namespace RoboticManipulatorTracking
                     {
                         case FeatureDetectorMetod.AKAZE:
                             featureDetector = new AKAZE(AKAZE.DescriptorType.Mldb, 0, 3, 0.001f, 4, 4, KAZE.Diffusivity.PmG2);
-                            matcher = new BFMatcher(DistanceType.L2);
+                            matcher = new BFMatcher(DistanceType.Hamming);
                             this.detectorMethod = FeatureDetectorMetod.AKAZE;
                             this.matchingMethod = MatchMakingMetod.BRUTEFORCE;
                             break;
@@ -146,7 +146,7 @@ namespace RoboticManipulatorTracking
                     {
                         case FeatureDetectorMetod.AKAZE:
                             featureDetector = new AKAZE(AKAZE.DescriptorType.Mldb, 0, 3, 0.001f, 4, 4, KAZE.Diffusivity.PmG2);
-                            matcher = new BFMatcher(DistanceType.L2);
+                            matcher = new BFMatcher(DistanceType.Hamming);
                             this.detectorMethod = FeatureDetectorMetod.AKAZE;
                             this.matchingMethod = MatchMakingMetod.BRUTEFORCE;
                             break;
@@ -225,6 +225,7 @@ namespace RoboticManipulatorTracking
             {
                 img.ROI = windowSize;
                 selectedImage = img.Convert<Gray, byte>().Copy();
+                img.ROI = Rectangle.Empty;
                 CvInvoke.DestroyWindow("Select Object");
                 initialized = true;
                 return true;
@@ -365,7 +366,7 @@ namespace RoboticManipulatorTracking
             {
                 case FeatureDetectorMetod.AKAZE:
                     featureDetector = new AKAZE(AKAZE.DescriptorType.Mldb, 0, 3, 0.001f, 4, 4, KAZE.Diffusivity.PmG2);
-                    matcher = new BFMatcher(DistanceType.L2);
+                    matcher = new BFMatcher(DistanceType.Hamming);
                     break;
                 case FeatureDetectorMetod.BRISK:
                     featureDetector = new Emgu.CV.Features2D.Brisk(30, 3, 1.0f);

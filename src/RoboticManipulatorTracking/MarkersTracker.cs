@@ -409,7 +409,7 @@ namespace RoboticManipulatorTracking
             }
 
 
-            hist = new Emgu.CV.DenseHistogram(256, new RangeF(0, 255));
+            hist = new Emgu.CV.DenseHistogram(256, new RangeF(0, 256));
 
             hist.Calculate(new Emgu.CV.Image<Gray, byte>[] { ch2 }, false, null);
             hist.MinMax(out minValues, out maxValues, out minLoc, out maxLoc);
