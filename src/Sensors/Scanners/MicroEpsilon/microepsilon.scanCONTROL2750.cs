@@ -926,14 +926,12 @@ namespace Sensors.Scanners.MicroEpsilon
 
             // devicesCount is the number of valid leading entries in interfaces.
             int devicesCount = dllAPI.GetDeviceInterfaces(hDummyDevice, interfaces, interfaces.GetLength(0));
+            dllAPI.DelDevice(hDummyDevice);
             if (devicesCount < 0)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + devicesCount + " when scanning for connected devices");
-                dllAPI.DelDevice(hDummyDevice);
                 return new string[0];
             }
-
-            dllAPI.DelDevice(hDummyDevice);
 
             // Each Ethernet entry holds an IP address packed the way ConnectETH builds it, so the
             // top byte becomes the first dotted term and the low byte the last. Other interfaces
