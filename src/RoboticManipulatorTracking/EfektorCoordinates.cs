@@ -181,8 +181,7 @@ namespace RoboticManipulatorTracking
             }
             else
             {
-                EpsonC3Com.RobCoord.XYZ newPoint = new EpsonC3Com.RobCoord.XYZ(0, 0, 0, 0, 0, 0);
-                return newPoint;
+                return new EpsonC3Com.RobCoord.XYZ(0, 0, 0, 0, 0, 0);
             }
 
         }

@@ -107,7 +107,7 @@ namespace RoboticManipulatorTracking
                 int index = 0;
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
-                    int contourNum = int.Parse(keyValue.Key.ToString());
+                    int contourNum = keyValue.Key;
 
                     CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
                     markersCircles[index] = cRdius;
@@ -122,7 +122,7 @@ namespace RoboticManipulatorTracking
                 int index = 0;
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
-                    int contourNum = int.Parse(keyValue.Key.ToString());
+                    int contourNum = keyValue.Key;
                     CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
                     markersCircles[index] = cRdius;
                     index++;
@@ -160,7 +160,7 @@ namespace RoboticManipulatorTracking
                 int index = 0;
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
-                    int contourNum = int.Parse(keyValue.Key.ToString());
+                    int contourNum = keyValue.Key;
 
                     CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
                     markersCircles[index] = cRdius;
@@ -175,7 +175,7 @@ namespace RoboticManipulatorTracking
                 int index = 0;
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
-                    int contourNum = int.Parse(keyValue.Key.ToString());
+                    int contourNum = keyValue.Key;
                     CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
                     markersCircles[index] = cRdius;
                     index++;
@@ -375,8 +375,6 @@ namespace RoboticManipulatorTracking
 
             hist.Calculate(new Emgu.CV.Image<Gray, byte>[] { ch1 }, false, null);
 
-            Emgu.CV.Mat m = new Mat();
-            hist.CopyTo(m);
             double[] minValues, maxValues;
             Point[] minLoc, maxLoc;
             hist.MinMax(out minValues, out maxValues, out minLoc, out maxLoc);

@@ -44,8 +44,6 @@ namespace Emgu.CV
 
         public void SetTo(MCvScalar value) => Native.SetTo(value.ToScalar());
 
-        public void CopyTo(Mat destination) => Native.CopyTo(destination.Native);
-
         /// <summary>
         /// A frame as an image of the asked colour; a one channel frame is taken as gray.
         /// </summary>
