@@ -109,9 +109,9 @@ namespace RoboticManipulatorTracking
                 {
                     int contourNum = keyValue.Key;
 
-                    CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
-                    markersCircles[index] = cRdius;
-                    circlesCoords[index] = cRdius.Center;
+                    CircleF circle = CvInvoke.MinEnclosingCircle(contours[contourNum]);
+                    markersCircles[index] = circle;
+                    circlesCoords[index] = circle.Center;
                     index++;
                 }
                 Triangle2DF triangle = new Triangle2DF(circlesCoords[0], circlesCoords[1], circlesCoords[2]);
@@ -123,8 +123,8 @@ namespace RoboticManipulatorTracking
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
                     int contourNum = keyValue.Key;
-                    CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
-                    markersCircles[index] = cRdius;
+                    CircleF circle = CvInvoke.MinEnclosingCircle(contours[contourNum]);
+                    markersCircles[index] = circle;
                     index++;
                 }
 
@@ -162,9 +162,9 @@ namespace RoboticManipulatorTracking
                 {
                     int contourNum = keyValue.Key;
 
-                    CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
-                    markersCircles[index] = cRdius;
-                    circlesCoords[index] = cRdius.Center;
+                    CircleF circle = CvInvoke.MinEnclosingCircle(contours[contourNum]);
+                    markersCircles[index] = circle;
+                    circlesCoords[index] = circle.Center;
                     index++;
                 }
                 Triangle2DF triangle = new Triangle2DF(circlesCoords[0], circlesCoords[1], circlesCoords[2]);
@@ -176,8 +176,8 @@ namespace RoboticManipulatorTracking
                 foreach (KeyValuePair<int, double> keyValue in top3)
                 {
                     int contourNum = keyValue.Key;
-                    CircleF cRdius = CvInvoke.MinEnclosingCircle(contours[contourNum]);
-                    markersCircles[index] = cRdius;
+                    CircleF circle = CvInvoke.MinEnclosingCircle(contours[contourNum]);
+                    markersCircles[index] = circle;
                     index++;
                 }
 
