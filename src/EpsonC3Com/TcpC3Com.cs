@@ -218,7 +218,6 @@ namespace EpsonC3Com
             if (!Connected) return "";
             try
             {
-                string resp = String.Empty;
                 RecBlock.ReceivedState = 0;
                 RecBlock.State = TcpC3Com.ReceiveBlock.RecState.Waiting; //Proměná v objektu ReceiveBlock - uložena informace o stavu odpovědi - momentálně vyhodnocuju pro oznámení události, jestli je nová data nebo timeout nebo chyba validace.
                 if (SentData == "L") nValidatedTransp = true;
