@@ -171,7 +171,7 @@ namespace Sensors.Scanners.MicroEpsilon
             public static extern int GetResolutions(UInt32 pLLT, UInt32[] pValue, int nSize);
 
             /// <summary>
-            /// Reads or writes one whole 32-bit register; every caller in this class treats 1 as
+            /// Reads or writes one whole 32-bit register; every caller in this class treats OK as
             /// success and reports any other value as an error.
             /// </summary>
             [DllImport(DRIVER_DLL_NAME, EntryPoint = "s_GetFeature", CallingConvention = CallingConvention.StdCall)]
@@ -214,8 +214,8 @@ namespace Sensors.Scanners.MicroEpsilon
                                                                          ref double dTimeShutterClose, ref uint uiProfileCount);
         }
         /// <summary>
-        /// Status codes of the driver. The code compares results against the literal 1, which
-        /// equals OK, so the other positive codes are handled as failures too.
+        /// Status codes of the driver. The code compares results against OK, so the other
+        /// positive codes are handled as failures too.
         /// </summary>
         public class ReturnValues
         {
@@ -278,13 +278,13 @@ namespace Sensors.Scanners.MicroEpsilon
             // Must come before Connect; parameter1 is the packed IP, COM port or node ID from the
             // public connect methods.
             retVal = dllAPI.SetDeviceInterface(hDevice, parameter1, parameter2);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when applying IP address/Node ID/COM number");
                 return false;
             }
             retVal = dllAPI.Connect(hDevice);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when connecting");
                 return false;
@@ -310,7 +310,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             uint threshAndFilters = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_THRESHOLD, ref threshAndFilters);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Threshold property");
                 return 0;
@@ -338,7 +338,7 @@ namespace Sensors.Scanners.MicroEpsilon
             else
                 data &= 0xFFFFFBFF;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_THRESHOLD, data);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Ambient light supression property");
             }
@@ -364,7 +364,7 @@ namespace Sensors.Scanners.MicroEpsilon
             else
                 data &= 0xFFFFF7FF;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_THRESHOLD, data);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Video filter property");
             }
@@ -389,7 +389,7 @@ namespace Sensors.Scanners.MicroEpsilon
             data &= 0xFFFFFC00;
             data |= (threshold & 0x000003FF);
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_THRESHOLD, data);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Threshold property");
             }
@@ -402,7 +402,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             uint autoShutter = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_SHUTTERTIME, ref autoShutter);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Automatic shutter property");
                 return false;
@@ -425,7 +425,7 @@ namespace Sensors.Scanners.MicroEpsilon
             else
                 newData &= 0xFEFFFFFF;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_SHUTTERTIME, newData);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Automatic shutter property");
             }
@@ -439,7 +439,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             uint shutterTime = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_SHUTTERTIME, ref shutterTime);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Shutter time property");
                 return 0;
@@ -461,7 +461,7 @@ namespace Sensors.Scanners.MicroEpsilon
             else
                 newData &= 0xFEFFFFFF;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_SHUTTERTIME, newData);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Shutter time property");
             }
@@ -476,7 +476,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             uint idleTime = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_IDLETIME, ref idleTime);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Idle time property");
                 return 0;
@@ -488,7 +488,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_IDLETIME, value);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Idle time property");
             }
@@ -502,7 +502,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             uint laserPower = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_LASERPOWER, ref laserPower);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Laser power property");
                 return LaserModes.OFF;
@@ -518,7 +518,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_LASERPOWER, (UInt32)mode);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Laser power property");
             }
@@ -574,7 +574,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             UInt32 m_resolution = 0;
             retVal = dllAPI.GetResolution(hDevice, ref m_resolution);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when getting resolution");
                 return 0;
@@ -591,7 +591,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.SetResolution(hDevice, value);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when setting resolution");
             }
@@ -610,7 +610,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             ScannerType m_scannerType = ScannerType.LLT25;
             retVal = dllAPI.GetLLTType(hDevice, ref m_scannerType);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when getting scanner type");
                 return ScannerType.LLT25;
@@ -630,7 +630,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             Byte[] devName = new byte[BUFFER_SHORTSTRING_LENGTH];
             retVal = dllAPI.GetDeviceName(hDevice, devName, BUFFER_SHORTSTRING_LENGTH, null, 0);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when getting scanner name");
                 return "";
@@ -648,7 +648,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_PROFILE_FILTER, dword);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Profile filter property");
                 return false;
@@ -666,7 +666,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             UInt32 filter = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_PROFILE_FILTER, ref filter);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Profile filter property");
                 return 0;
@@ -682,7 +682,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             UInt32 serNo = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_SERIAL, ref serNo);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Serial number");
                 return 0;
@@ -699,7 +699,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             UInt32 DSP = 0, FPGA1 = 0, FPGA2 = 0;
             retVal = dllAPI.GetLLTVersions(hDevice, ref DSP, ref FPGA1, ref FPGA2);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading firmware version");
                 return new uint[0];
@@ -797,7 +797,7 @@ namespace Sensors.Scanners.MicroEpsilon
             int retVal = 0;
             UInt32 packetDelay = 0;
             retVal = dllAPI.GetFeature(hDevice, dllAPI.FEATURE_FUNCTION_PACKET_DELAY, ref packetDelay);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when reading Packet delay property");
                 return 0;
@@ -808,7 +808,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.SetFeature(hDevice, dllAPI.FEATURE_FUNCTION_PACKET_DELAY, time);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when writing Packet delay property");
             }
@@ -842,10 +842,10 @@ namespace Sensors.Scanners.MicroEpsilon
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Syntax error in IP address");
                 return false;
             }
-            UInt32 ipNum = ((UInt32)UInt32.Parse(addrTerms[0])) << 24 |
-                           ((UInt32)UInt32.Parse(addrTerms[1])) << 16 |
-                           ((UInt32)UInt32.Parse(addrTerms[2])) << 8 |
-                           ((UInt32)UInt32.Parse(addrTerms[3]));
+            UInt32 ipNum = UInt32.Parse(addrTerms[0]) << 24 |
+                           UInt32.Parse(addrTerms[1]) << 16 |
+                           UInt32.Parse(addrTerms[2]) << 8 |
+                           UInt32.Parse(addrTerms[3]);
 
             return ConnectionProcedure(InterfaceType.INTF_TYPE_ETHERNET, ipNum, 0);
         }
@@ -891,7 +891,7 @@ namespace Sensors.Scanners.MicroEpsilon
                 return false;
             }
             retVal = dllAPI.Disconnect(hDevice);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " during disconnect");
                 return false;
@@ -962,7 +962,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.TransferProfiles(hDevice, TransferProfileType.NORMAL_TRANSFER, 1);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when starting continuous measure");
                 return false;
@@ -979,7 +979,7 @@ namespace Sensors.Scanners.MicroEpsilon
         {
             int retVal = 0;
             retVal = dllAPI.TransferProfiles(hDevice, TransferProfileType.NORMAL_TRANSFER, 0);
-            if (1 != retVal)
+            if (ReturnValues.OK != retVal)
             {
                 System.Diagnostics.Debug.WriteLine("scanCONTROL: Error " + retVal.ToString() + " when stopping continuous measure");
                 return false;
