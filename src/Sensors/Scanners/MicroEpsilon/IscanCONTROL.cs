@@ -2,7 +2,7 @@
  * Declares the contract the application uses to drive a laser profile scanner: connect over
  * Ethernet, start and stop measurement, read each profile as an array of XZpoint values, and
  * disconnect. Sensor settings are exposed as get/set properties typed with the enums from
- * Scanner/Enums.cs, and two events signal when the link opens and closes.
+ * Enums.cs beside it, and two events signal when the link opens and closes.
  */
 using System;
 
